@@ -17,5 +17,4 @@ public sealed class ProgressTests
         foreach (var capped in new[] { Progress.Calculate(100, 0, true), Progress.Calculate(130, 0, false) })
             Assert.Equal(capped.Goal, capped.Current);
     }
-
 }
