@@ -45,6 +45,8 @@ public sealed class GameObject : Object
         foreach (var type in types.Where(type => type != typeof(RectTransform))) AddComponent(type);
     }
 
+    private GameObject() { }
+
     public bool activeSelf { get; private set; } = true;
     public Transform transform => (Transform)components[0];
     internal bool activeInHierarchy => activeSelf && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
@@ -86,8 +88,7 @@ public sealed class GameObject : Object
 
     internal GameObject CloneUnder(Transform parent)
     {
-        var copy = new GameObject(name) { activeSelf = activeSelf };
-        copy.components.Clear();
+        var copy = new GameObject { name = name, activeSelf = activeSelf };
         foreach (var component in components) copy.Attach(component.Copy());
         copy.transform.SetParent(parent, false);
         foreach (var child in transform.children) child.gameObject.CloneUnder(copy.transform);

@@ -134,7 +134,8 @@ public sealed class PluginTests : IDisposable
         Assert.Equal("20293.7/20300.61 XP", Icons()[1].Progress);
         Localization.instance.AddWord("French", "skill_swords", "Épées");
         Localization.instance.SetLanguage("French");
-        Assert.Equal(("Épées (3)", "20293,7/20300,61 XP"), (Icons()[1].Name, Icons()[1].Progress));
+        var french = Icons()[1];
+        Assert.Equal(("Épées (3)", "20293,7/20300,61 XP"), (french.Name, french.Progress));
     }
 
     [Fact]
