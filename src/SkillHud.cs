@@ -18,7 +18,7 @@ internal sealed class SkillHud : MonoBehaviour
         private float level = -1f;
         private float accumulator;
         private DisplayMode mode;
-        private float spacing;
+        private float width;
         internal RectTransform? Rect { get; }
 
         internal StatusIcon(Hud hud)
@@ -49,11 +49,11 @@ internal sealed class SkillHud : MonoBehaviour
         internal void Render(Skills.SkillType skillType, Skills.Skill skill, DisplayMode display, Vector2 position, float slotWidth, string? currentLanguage)
         {
             if (Rect!.anchoredPosition != position) Rect.anchoredPosition = position;
-            if (spacing != slotWidth)
+            if (width != slotWidth)
             {
-                spacing = slotWidth;
-                name.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, spacing - 4);
-                progress.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, spacing - 4);
+                width = slotWidth;
+                name.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width - 4);
+                progress.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width - 4);
             }
             if (icon.sprite != skill.m_info.m_icon) icon.sprite = skill.m_info.m_icon;
             if (icon.enabled != icon.sprite) icon.enabled = icon.sprite;
