@@ -14,7 +14,7 @@ using static Skills.SkillType;
 
 namespace SkillsTracker.Tests;
 
-/// <summary>Each job through Plugin, loaded and driven as the example host does.</summary>
+/// <summary>Each feature through Plugin, loaded and driven as the example host does.</summary>
 public sealed class PluginTests : IDisposable
 {
     private readonly StringWriter log = new();
